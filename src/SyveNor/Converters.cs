@@ -139,11 +139,11 @@ namespace SyveNor
 
             if (UseUpperCase)
             {
-                Hexstring = "0x" + (2 * size) + "|X";
+                Hexstring = "0x{0:X" + (2 * size) + "}";
             }
             else
             {
-                Hexstring = "0x" + (2 * size) + "|x";
+                Hexstring = "0x{0:x" + (2 * size) + "}";
             }
             switch (size)
             {
@@ -345,7 +345,7 @@ namespace SyveNor
 
                     // must be a 1 byte field
 
-                    Int64 _1byte = buffer[offset];
+                    Int64 _1byte = (sbyte)buffer[offset];
                     return _1byte.ToString();
 
                 case 2:
