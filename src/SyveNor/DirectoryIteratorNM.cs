@@ -126,7 +126,7 @@ namespace SyveNor
             if (directory == null)
                 return; //not expecting this one
 
-            var ff = new FindFile(directory, "*", true, true, true);
+            var ff = new FindFile(directory, "*", m_Includesubdirectories, true, true);
             ff.RaiseOnAccessDenied = false;
             ff.PassExceptionAsEvent = true;
             long counter = 0;
