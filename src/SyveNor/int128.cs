@@ -709,12 +709,14 @@ namespace SyveNor
             for (; i < s.Length && char.IsDigit(s[i]); ++i)
             {
                 int v = s[i] - '0';
+                if (result > MaxValue / 10) throw new OverflowException();
                 result = result * 10 + v;
                 if ((result._hi & long.MinValue) != 0 && (result._lo != 0 || (result._hi & long.MaxValue) != 0))
                     throw new OverflowException();
             }
             while (i < s.Length && char.IsWhiteSpace(s[i])) ++i;
             if (i < s.Length) throw new FormatException("");
+            if (sign > 0 && result < 0) throw new OverflowException();
             if (sign < 0) result = -result;
 
 			return result;

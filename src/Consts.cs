@@ -1,0 +1,7 @@
+static class Consts
+{
+    // {0}: the type assigned to, {1}: the type of the value
+    public const string ValueAssignment = "A value of type {1} cannot be assigned to {0}.";
+
+    public const string UnSupportedFieldSizeMessase = "Unsupported field size: only 1, 2, 4 or 8 bytes can be converted.";
+}
