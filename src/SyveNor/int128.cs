@@ -706,10 +706,11 @@ namespace SyveNor
             if (s[i] == '+') ++i;
             else if (s[i] == '-') { ++i; sign = -1; };
             if (i >= s.Length) throw new FormatException("");
+            Int128 lastBeforeOverflow = MaxValue / 10;
             for (; i < s.Length && char.IsDigit(s[i]); ++i)
             {
                 int v = s[i] - '0';
-                if (result > MaxValue / 10) throw new OverflowException();
+                if (result > lastBeforeOverflow) throw new OverflowException();
                 result = result * 10 + v;
                 if ((result._hi & long.MinValue) != 0 && (result._lo != 0 || (result._hi & long.MaxValue) != 0))
                     throw new OverflowException();
