@@ -115,7 +115,7 @@ static class Check
         {
             if (toType.IsValueType)
             {
-                var message = string.Format("valueNull", toType);
+                var message = string.Format(Consts.ValueNull, toType);
 
                 throw new ArgumentException(message);
             }

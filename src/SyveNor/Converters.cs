@@ -242,7 +242,7 @@ namespace SyveNor
                             return _2byte.ToString("");
                         }
 
-                        return _2byte.ToString("#,#####");
+                        return _2byte.ToString("#,####0");
                     }
 
                     if ((format & UintFormat.Group) == UintFormat.DoNotGroupDigits)
@@ -264,7 +264,7 @@ namespace SyveNor
                             return _4byte.ToString("");
                         }
 
-                        return _4byte.ToString("#,#####");
+                        return _4byte.ToString("#,####0");
                     }
 
                     if ((format & UintFormat.Group) == UintFormat.DoNotGroupDigits)
@@ -285,7 +285,7 @@ namespace SyveNor
                             return _8byte.ToString("");
                         }
 
-                        return _8byte.ToString("#,#####");
+                        return _8byte.ToString("#,####0");
                     }
 
                     if ((format & UintFormat.Group) == UintFormat.DoNotGroupDigits)
@@ -358,7 +358,7 @@ namespace SyveNor
                         return _2byte.ToString("");
                     }
 
-                    return _2byte.ToString("#,#######");
+                    return _2byte.ToString("#,######0");
 
                 case 4:
 
@@ -370,7 +370,7 @@ namespace SyveNor
                         return _4byte.ToString("");
                     }
 
-                    return _4byte.ToString("#,#########");
+                    return _4byte.ToString("#,########0");
 
                 case 8:
 

@@ -58,6 +58,10 @@ namespace SyveNor
             m_ProgressCallBack = ProgressCallBack;
             m_CompletionCallBack = CompletionCallback;
             m_DropFilesCancelRequested = false;
+            m_Error = null;
+            m_FoundFiles = new Dictionary<string, List<string>>();
+            m_NotAccessibleDirectories = new Dictionary<string, Exception>();
+            m_DropFilesDirLevel = 0;
             m_DirListForAsync = DirectoriesToScan;
             Thread workerThread = new Thread(StartAsync);
             workerThread.Start();
@@ -93,6 +97,10 @@ namespace SyveNor
             m_CallbacForFileFound = CallbacForFileFound;
             m_ProgressCallBack = ProgressCallBack;
             m_DropFilesCancelRequested = false;
+            m_Error = null;
+            m_FoundFiles = new Dictionary<string, List<string>>();
+            m_NotAccessibleDirectories = new Dictionary<string, Exception>();
+            m_DropFilesDirLevel = 0;
             try
             {
                 DropFiles(DirectoriesToScan);
@@ -141,7 +149,7 @@ namespace SyveNor
                         }
                         catch (Exception ex)
                         {
-                            m_NotAccessibleDirectories.Add(dirPath, ex);
+                            m_NotAccessibleDirectories[dirPath] = ex;
 
                         }
                         if (files != null)

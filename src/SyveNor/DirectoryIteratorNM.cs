@@ -54,6 +54,9 @@ namespace SyveNor
             m_ProgressCallBack = ProgressCallBack;
             m_CompletionCallBack = CompletionCallback;
             m_DropFilesCancelRequested = false;
+            m_Error = null;
+            m_FoundFiles = new Dictionary<string, List<string>>();
+            m_NotAccessibleDirectories = new Dictionary<string, Exception>();
             m_DirListForAsync = DirectoriesToScan;
             Thread workerThread = new Thread(StartAsync);
             workerThread.Start();
@@ -96,6 +99,9 @@ namespace SyveNor
             m_CallbacForFileFound = CallbacForFileFound;
             m_ProgressCallBack = ProgressCallBack;
             m_DropFilesCancelRequested = false;
+            m_Error = null;
+            m_FoundFiles = new Dictionary<string, List<string>>();
+            m_NotAccessibleDirectories = new Dictionary<string, Exception>();
             try
             {
                 if (DirectoriesToScan == null)
@@ -133,7 +139,7 @@ namespace SyveNor
             long exceptionCount = 0;
             ff.FindFilesException += (o, e) =>
             {
-                m_NotAccessibleDirectories.Add(e.Path, e.RaisedException);
+                m_NotAccessibleDirectories[e.Path] = e.RaisedException;
             };
 
             ff.FileFound += (o, e) =>

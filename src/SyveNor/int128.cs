@@ -297,13 +297,13 @@ namespace SyveNor
 		public static Int128 operator >>(Int128 a, int n)
         {
             if (n <= 0) return a;
-            if (n > 127) return 0;
+            if (n > 127) return a < 0 ? -1 : 0;
             Int128 r = a;
             if (n > 63)
             {
                 n -= 64;
                 r._lo = (ulong)r._hi;
-                r._hi = 0;
+                r._hi >>= 63;
             }
             if (n > 0)
             {
@@ -406,6 +406,7 @@ namespace SyveNor
 		/// <param name="remainder">The remainder.</param>
 		public static void UnsignedDivMod(Int128 dividend, Int128 divisor, out Int128 quotient, out Int128 remainder)
         {
+            if (divisor == 0) throw new DivideByZeroException();
             quotient = dividend;
             remainder = 0;
 
@@ -632,7 +633,7 @@ namespace SyveNor
 		/// ]]></code></example>
 		public string ToString(string format, IFormatProvider formatProvider)
         {
-            if (format == null)
+            if (string.IsNullOrEmpty(format))
                 return FormatNumber(false);
             if (format[0] == 'X' || format[0] == 'x')
                 return FormatHex();
@@ -705,9 +706,9 @@ namespace SyveNor
             Int128 sign = 1;
             if (s[i] == '+') ++i;
             else if (s[i] == '-') { ++i; sign = -1; };
-            if (i >= s.Length) throw new FormatException("");
+            if (i >= s.Length || !char.IsAsciiDigit(s[i])) throw new FormatException("");
             Int128 lastBeforeOverflow = MaxValue / 10;
-            for (; i < s.Length && char.IsDigit(s[i]); ++i)
+            for (; i < s.Length && char.IsAsciiDigit(s[i]); ++i)
             {
                 int v = s[i] - '0';
                 if (result > lastBeforeOverflow) throw new OverflowException();

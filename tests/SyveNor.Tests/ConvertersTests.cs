@@ -42,6 +42,7 @@ namespace SyveNor.Tests
             Assert.Equal("1,234,567", Converters.toUint(data, 0, 4, true, 0));
             Assert.Equal("1,234,567", Converters.toUint(data, 0, 4, true, UintFormat.FormatSegmented));
             Assert.Equal("1234567", Converters.toUint(data, 0, 4, true, UintFormat.DoNotGroupDigits));
+            Assert.Equal("0", Converters.toUint(new byte[4], 0, 4, true, UintFormat.FormatSegmented));
         }
 
         [Fact]
@@ -49,6 +50,7 @@ namespace SyveNor.Tests
         {
             Assert.Equal("-1", Converters.toInt(new byte[] { 0xFF }, 0, 1, true, 0));
             Assert.Equal("-1,234,567", Converters.toInt(BitConverter.GetBytes(-1234567), 0, 4, true, 0));
+            Assert.Equal("0", Converters.toInt(new byte[4], 0, 4, true, 0));
         }
 
         [Fact]

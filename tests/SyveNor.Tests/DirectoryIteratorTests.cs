@@ -55,14 +55,23 @@ namespace SyveNor.Tests
         {
             Dictionary<string, List<string>> found;
             Exception error;
-            DirectoryIterator.ScanForFilesResults result = throughFindFile
-                ? new DirectoryIteratorNM().ScanForFilesInFolders(folders, subfolders, tree.Extensions, FolderTree.NotB, null,
-                    out found, out notScanned, out error)
-                : new DirectoryIterator().ScanForFilesInFolders(folders, subfolders, tree.Extensions, FolderTree.NotB, null,
-                    out found, out notScanned, out error);
-            Assert.Equal(DirectoryIterator.ScanForFilesResults.OK, result);
+            object iterator = throughFindFile ? new DirectoryIteratorNM() : new DirectoryIterator();
+            Assert.Equal(DirectoryIterator.ScanForFilesResults.OK,
+                Scan(iterator, folders, subfolders, tree, FolderTree.NotB, out found, out notScanned, out error));
             Assert.Null(error);
             return found;
+        }
+
+        private static DirectoryIterator.ScanForFilesResults Scan(object iterator, string[] folders, bool subfolders, FolderTree tree,
+            Func<string, bool> accept, out Dictionary<string, List<string>> found, out Dictionary<string, Exception> notScanned,
+            out Exception error)
+        {
+            DirectoryIteratorNM iteratorNM = iterator as DirectoryIteratorNM;
+            return iteratorNM != null
+                ? iteratorNM.ScanForFilesInFolders(folders, subfolders, tree.Extensions, f => accept(f), null,
+                    out found, out notScanned, out error)
+                : ((DirectoryIterator)iterator).ScanForFilesInFolders(folders, subfolders, tree.Extensions, f => accept(f), null,
+                    out found, out notScanned, out error);
         }
 
         // Starts a scan of the whole tree on a worker thread; with cancel, the first file found cancels it.
@@ -99,6 +108,31 @@ namespace SyveNor.Tests
 
                 found = Scan(throughFindFile, new[] { tree.Root }, false, tree, out notScanned);
                 Assert.Equal(tree.Expected(false), FolderTree.Listing(found));
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Scans_again_on_the_same_instance_from_a_clean_start(bool throughFindFile)
+        {
+            using (FolderTree tree = new FolderTree())
+            {
+                object iterator = throughFindFile ? new DirectoryIteratorNM() : new DirectoryIterator();
+                Dictionary<string, List<string>> found;
+                Dictionary<string, Exception> notScanned;
+                Exception error;
+
+                // the callback fails on the subfolder's d.txt, after the root's a.txt is found
+                Assert.Equal(DirectoryIterator.ScanForFilesResults.Error, Scan(iterator, new[] { tree.Root }, true, tree,
+                    f => { if (Path.GetFileName(f) == "d.txt") throw new IOException("unreadable"); return FolderTree.NotB(f); },
+                    out found, out notScanned, out error));
+                Assert.Equal("unreadable", error.Message);
+
+                Assert.Equal(DirectoryIterator.ScanForFilesResults.OK, Scan(iterator, new[] { tree.Root }, true, tree, FolderTree.NotB,
+                    out found, out notScanned, out error));
+                Assert.Null(error);
+                Assert.Equal(tree.Expected(true), FolderTree.Listing(found));
             }
         }
 

@@ -19,9 +19,17 @@ namespace SyveNor.Tests
             Assert.Equal((Int128)(-1), remainder);
             Assert.Equal((Int128)(-14), (Int128)(-100) / 7);
             Assert.Equal((Int128)(-2), (Int128)(-100) % 7);
+            Assert.Throws<DivideByZeroException>(() => (Int128)7 / 0);
 
             Assert.Equal(-1234, Convert.ChangeType((Int128)(-1234), typeof(int)));
             Assert.Throws<OverflowException>(() => Convert.ChangeType(new Int128(0, 1), typeof(long)));
+        }
+
+        [Fact]
+        public void Shifts_right_keeping_the_sign()
+        {
+            Assert.Equal((Int128)long.MinValue, Int128.MinValue >> 64);
+            Assert.Equal((Int128)(-1), (Int128)(-5) >> 200);
         }
 
         [Fact]
