@@ -36,7 +36,7 @@ namespace SyveNor
 
                     if (inputindex < data.Length)
                     {
-                        buffer[i] = data[offset + size - 1 - i];
+                        buffer[i] = data[inputindex];
                     }
                 }
 
@@ -128,7 +128,7 @@ namespace SyveNor
 
                     if (inputindex < data.Length)
                     {
-                        buffer[i] = data[offset + size - 1 - i];
+                        buffer[i] = data[inputindex];
                     }
                 }
 
@@ -208,7 +208,7 @@ namespace SyveNor
 
                     if (inputindex < data.Length)
                     {
-                        buffer[i] = data[offset + size - 1 - i];
+                        buffer[i] = data[inputindex];
                     }
                 }
 
@@ -332,7 +332,7 @@ namespace SyveNor
 
                     if (inputindex < data.Length)
                     {
-                        buffer[i] = data[offset + size - 1 - i];
+                        buffer[i] = data[inputindex];
                     }
                 }
 

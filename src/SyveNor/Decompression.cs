@@ -85,8 +85,7 @@ namespace SyveNor
         }
         private Int32 ExtractCompressedChunkSize(UInt16 Header)
         {
-            Int32 ChunkSize = (Header & 4095) + 3;
-            return (ChunkSize);
+            return (Header & 4095) + 3;
         }
         private Int32 ExtractCompressedChunkFlag(UInt16 Header)
         {
@@ -125,7 +124,7 @@ namespace SyveNor
         private void DecompressingToken(Byte[] CompressedContainer, Int32 Index, Byte FlagByte)
         {
             /* decompress a single token */
-            int Flag = (FlagByte >> Index) & 1;
+            int Flag = ExtractFlagBit(Index, FlagByte);
             switch (Flag)
             {
                 case 0:
@@ -179,18 +178,16 @@ namespace SyveNor
             UInt16 LengthMask, OffsetMask, BitCount, MaximumLength;
             CopyTokenHelp(out LengthMask, out OffsetMask, out BitCount, out MaximumLength);
             Length = (UInt16)((Token & LengthMask) + 3);
-            UInt16 Temp1 = (UInt16)(Token & OffsetMask);
-            UInt16 Temp2 = (UInt16)(16 - BitCount);
-            Offset = (UInt16)((Temp1 >> Temp2) + 1);
+            Offset = (UInt16)(((Token & OffsetMask) >> (16 - BitCount)) + 1);
         }
         private void CopyTokenHelp(out UInt16 LengthMask, out UInt16 OffsetMask, out UInt16 BitCount, out UInt16 MaximumLength)
         {
             Int32 Difference = DecompressedCurrent - DecompressedChunkStart;
-            BitCount = (UInt16)Math.Ceiling(Math.Log((double)Difference, 2.0));
+            BitCount = (UInt16)Math.Ceiling(Math.Log(Difference, 2.0));
             BitCount = Math.Max(BitCount, (UInt16)4);
             LengthMask = (ushort)(65535 >> BitCount);
             OffsetMask = (ushort)(~LengthMask);
-            MaximumLength = (UInt16)(ushort)((65535 >> BitCount) + 3);
+            MaximumLength = (UInt16)((65535 >> BitCount) + 3);
         }
     }
 }
