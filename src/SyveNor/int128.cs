@@ -385,7 +385,7 @@ namespace SyveNor
             ulong da = b._lo >> 32;
             ulong db = b._lo & 0xFFFFFFFF;
 
-            Int128 res =
+            return
                   (Int128)(db * bb)
                 + ((Int128)(db * ba) << 32)
                 + new Int128(0, (long)(db * ab))
@@ -396,7 +396,6 @@ namespace SyveNor
                 + new Int128(0, (long)(cb * bb))
                 + new Int128(0, (long)(cb * ba << 32))
                 + new Int128(0, (long)(ca * bb << 32));
-            return res;
         }
 
 		/// <summary>Divides two 128-bit values treated as unsigned, returning both quotient and remainder.</summary>
@@ -511,14 +510,14 @@ namespace SyveNor
         }
         byte IConvertible.ToByte(IFormatProvider provider)
         {
-            if (this < (byte)0) throw new OverflowException();
-            if (this > (byte)byte.MaxValue) throw new OverflowException();
+            if (this < 0) throw new OverflowException();
+            if (this > byte.MaxValue) throw new OverflowException();
             return (byte)this;
         }
         char IConvertible.ToChar(IFormatProvider provider)
         {
             if (this < '\0') throw new OverflowException();
-            if (this > (char)char.MaxValue) throw new OverflowException();
+            if (this > char.MaxValue) throw new OverflowException();
             return (char)this;
         }
         DateTime IConvertible.ToDateTime(IFormatProvider provider)
@@ -681,10 +680,9 @@ namespace SyveNor
                 Int128 divisor = 0x10;
                 UnsignedDivMod(next, divisor, out next, out remainder);
                 int n = (int)remainder;
-                ushort code;
-                if (n < 10) code = (ushort)(48 + n);
-                else code = (ushort)(65 + (n - 10));
-                char c = (char)code;
+                char c;
+                if (n < 10) c = (char)('0' + n);
+                else c = (char)('A' + (n - 10));
                 sb[bitPos--] = c;
             }
             return "0x" + sb.ToString();
