@@ -43,8 +43,7 @@ static class Check
     {
         if (!condition)
         {
-            var expType = typeof(TException);
-            var ctor = expType.GetConstructor(new[] { typeof(string), typeof(Exception) });
+            var ctor = typeof(TException).GetConstructor(new[] { typeof(string), typeof(Exception) });
             
             TException ex = ctor != null ? (TException)ctor.Invoke(new object[] { message, innerException }) : new TException();
             

@@ -192,7 +192,7 @@ namespace SyveNor
                     {
                         string path = Path.GetDirectoryName(dirPath);
                         if (m_FoundFiles.ContainsKey(path))
-                        { List<string> paths = m_FoundFiles[path]; paths.Add(Path.GetFileName(dirPath)); }
+                        { m_FoundFiles[path].Add(Path.GetFileName(dirPath)); }
                         else
                         {
                             m_FoundFiles.Add(path, new List<string> { Path.GetFileName(dirPath) });

@@ -146,46 +146,42 @@ namespace SyveNor
             {
                 if (m_DropFilesCancelRequested)
                 {
-                    {
-                        m_AsynchResult = DirectoryIterator.ScanForFilesResults.UserCancelled;
-                        e.CancelEnumeration = true;
-                    }
+                    m_AsynchResult = DirectoryIterator.ScanForFilesResults.UserCancelled;
+                    e.CancelEnumeration = true;
                 }
 
+                if (e.IsDirectory)
+                    return;
+                string path = e.FullPath;
+                bool fileIsCandidate = true;
+                if (m_KnowExtensions != null)
                 {
-                    if (e.IsDirectory)
-                        return;
-                    string path = e.FullPath;
-                    bool fileIsCandidate = true;
-                    if (m_KnowExtensions != null)
-                    {
-                        var ext = e.Extension.ToLower();
-                        if (!m_KnowExtensions.Contains(ext)) fileIsCandidate = false;
-                    }
+                    var ext = e.Extension.ToLower();
+                    if (!m_KnowExtensions.Contains(ext)) fileIsCandidate = false;
+                }
 
-                    if (fileIsCandidate && (m_CallbacForFileFound != null))
-                    {
-                        if (!m_CallbacForFileFound(path)) fileIsCandidate = false;
-                    }
+                if (fileIsCandidate && (m_CallbacForFileFound != null))
+                {
+                    if (!m_CallbacForFileFound(path)) fileIsCandidate = false;
+                }
 
-                    if (fileIsCandidate)
-                    {
-                        string dir = System.IO.Path.GetDirectoryName(path);
-                        if (m_FoundFiles.ContainsKey(dir))
-                        { List<string> paths = m_FoundFiles[dir]; paths.Add(System.IO.Path.GetFileName(path)); }
-                        else
-                            m_FoundFiles.Add(dir, new List<string> { System.IO.Path.GetFileName(path) });
-                    }
+                if (fileIsCandidate)
+                {
+                    string dir = System.IO.Path.GetDirectoryName(path);
+                    if (m_FoundFiles.ContainsKey(dir))
+                    { m_FoundFiles[dir].Add(System.IO.Path.GetFileName(path)); }
+                    else
+                        m_FoundFiles.Add(dir, new List<string> { System.IO.Path.GetFileName(path) });
+                }
 
-                    var callBack = m_ProgressCallBack;
+                var callBack = m_ProgressCallBack;
 
-                    if (callBack != null)
+                if (callBack != null)
+                {
+                    if (DateTime.Now.Subtract(m_lastTimeRefreshed).TotalMilliseconds > m_ProgressUpdateCallBackFrequency)
                     {
-                        if (DateTime.Now.Subtract(m_lastTimeRefreshed).TotalMilliseconds > m_ProgressUpdateCallBackFrequency)
-                        {
-                            m_lastTimeRefreshed = DateTime.Now;
-                            m_ProgressCallBack(path);
-                        }
+                        m_lastTimeRefreshed = DateTime.Now;
+                        m_ProgressCallBack(path);
                     }
                 }
 
